@@ -34,7 +34,7 @@ namespace TELTATRO.MimicFlareIntegrationKit
 			// Default page shown in the embedded browser; set MessageUrl before the dialog
 			// initializes to show another page, since navigation happens only once in
 			// OnDialogInit.
-			mMessageUrl = new Url("applanguage:Misc/MadCapMimicIntegration.htm");
+			mMessageUrl = new Url("applanguage:Misc/TorbeTraMimicIntegration.htm");
 		}
 
 		public override void InitLocalizedStrings()

@@ -6,6 +6,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.XmlKit;
 using TELTATRO.MoviePlayerKit;
+using S = TELTATRO.MimicFlareIntegrationKit.StringResources;
 
 namespace TELTATRO.MimicFlareIntegrationKit
 {
