@@ -152,8 +152,9 @@ namespace TELTATRO.MimicFlareIntegrationKit
 		{
 			if (c == mSource) {
 				ResetTypes ();
+				OnSelectedIndexChanged (mType);
 			}
-			if (c == mType) {
+			if (c == mType || c == mSource) {
 				ResetOtherDialogPages ();
 			}
 			base.OnUpdateUI(c);

@@ -142,6 +142,13 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 				Assert.Equal( 1, sheet.TabCount );
 				Assert.Equal( "General", sheet.TabPages[0].Text );
 				Assert.True( Sandbox.Find<TextBox>( r, "mLinkText" ).Enabled );
+
+				Select( Combo( r, "mType" ), "html5_embed" );
+				Combo( r, "mSource" ).Text = mBox.File( "b.mimov" );
+				Assert.Equal( "", Selected( Combo( r, "mType" ) ) );
+				Assert.Equal( 1, sheet.TabCount );
+				Assert.True( Sandbox.Find<TextBox>( r, "mLinkText" ).Enabled );
+				Assert.Equal( "MimicLink", Selected( styles ) );
 				r.Close();
 			} );
 		}
