@@ -61,13 +61,13 @@ public static class Program
 		Dialog root = new Dialog();
 		root.Name = "LinkToMimicMovieHost";
 		root.Text = "Link To Mimic Movie";
-		root.ClientSize = new Size( 680, 560 );
+		root.ClientSize = new Size( 680, 580 );
 		DialogTabSheetControl sheet = new DialogTabSheetControl();
-		sheet.SetBounds( 8, 8, 664, 512 );
+		sheet.SetBounds( 8, 8, 664, 532 );
 		AddPage( sheet, new LinkToMimicMovieDialog() );
 		AddPage( sheet, new Dialog { Name = "EmbedOptions", Text = "Embed Options" } );
-		Button ok = new Button { Name = "mOK", Text = SharedStrings.DialogOK, Location = new Point( 516, 528 ) };
-		Button cancel = new Button { Name = "mCancel", Text = SharedStrings.DialogCancel, Location = new Point( 597, 528 ), DialogResult = DialogResult.Cancel };
+		Button ok = new Button { Name = "mOK", Text = SharedStrings.DialogOK, Location = new Point( 516, 548 ) };
+		Button cancel = new Button { Name = "mCancel", Text = SharedStrings.DialogCancel, Location = new Point( 597, 548 ), DialogResult = DialogResult.Cancel };
 		root.Controls.AddRange( new Control[] { sheet, ok, cancel } );
 		root.CancelButton = cancel;
 		if( movieFile != null )

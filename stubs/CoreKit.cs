@@ -209,10 +209,7 @@ namespace TELTATRO.CoreKit
 	{
 		public LogEntryException( LogEntry entry ) : base( entry.Message )
 		{
-			Entry = entry;
 		}
-
-		public LogEntry Entry { get; private set; }
 	}
 
 	public interface ILogController
