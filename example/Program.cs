@@ -24,10 +24,11 @@ public static class Program
 			case "quickpick":
 				return QuickPick();
 			case "open":
-			case "launch":
-				if( args[0] == "open" && args.Length < 2 )
+				if( args.Length < 2 )
 					break;
-				return Open( args.Length > 1 ? args[1] : null );
+				return Open( args[1] );
+			case "launch":
+				return Open( null );
 		}
 		Console.WriteLine( "usage: example compile <movie link> <content folder> <output folder> [FlareType]" );
 		Console.WriteLine( "       example link [movie file] | quickpick | open <file> | launch" );
