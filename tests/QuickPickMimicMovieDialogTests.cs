@@ -18,6 +18,15 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 			mBox.Dispose();
 		}
 
+		// Runs a new dialog; the action runs once it is shown.
+		private static QuickPickMimicMovieDialog Run( Action<QuickPickMimicMovieDialog> onShown )
+		{
+			QuickPickMimicMovieDialog dialog = new QuickPickMimicMovieDialog();
+			Sandbox.WhenShown( onShown );
+			dialog.Run( null );
+			return dialog;
+		}
+
 		private static string[] Column( DataGridView table, int column )
 		{
 			return table.Rows.Cast<DataGridViewRow>().Select( r => Convert.ToString( r.Cells[column].Value ) ).ToArray();
@@ -31,21 +40,19 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 			string newer = mBox.File( "Newer.miprj", "<Project/>" );
 			mBox.SetValue( Projects, "", new[] { newer, mBox.Folder + "/Gone.miprj", older } );
 
-			using( QuickPickMimicMovieDialog dialog = new QuickPickMimicMovieDialog() )
+			string[] names = null, folders = null;
+			string preview = null;
+			using( QuickPickMimicMovieDialog dialog = Run( d =>
 			{
-				string[] names = null, folders = null;
-				string preview = null;
-				Sandbox.WhenShown<QuickPickMimicMovieDialog>( d =>
-				{
-					DataGridView table = Sandbox.Find<DataGridView>( d, "mTable" );
-					names = Column( table, 0 );
-					folders = Column( table, 1 );
-					Assert.True( table.Rows[0].Selected );
-					preview = Sandbox.Find<GroupBox>( d, "groupBox1" ).Controls[0].Text;
-					Sandbox.Find<Button>( d, "mOK" ).PerformClick();
-				} );
-
-				Assert.Equal( DialogResult.OK, dialog.Run( null ) );
+				DataGridView table = Sandbox.Find<DataGridView>( d, "mTable" );
+				names = Column( table, 0 );
+				folders = Column( table, 1 );
+				Assert.True( table.Rows[0].Selected );
+				preview = Sandbox.Find<GroupBox>( d, "groupBox1" ).Controls[0].Text;
+				Sandbox.Find<Button>( d, "mOK" ).PerformClick();
+			} ) )
+			{
+				Assert.Equal( DialogResult.OK, dialog.DialogResult );
 				Assert.Equal( new[] { "Older.miprj", "Newer.miprj" }, names );
 				Assert.Equal( new[] { mBox.Folder + "/older", mBox.Folder }, folders );
 				Assert.Equal( "Start.mimov", preview );
@@ -57,17 +64,15 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 		public void WithNoRecentFileTheOneRowSaysSoAndOkIsDisabled()
 		{
 			mBox.SetValue( Projects, "", new[] { mBox.Folder + "/Gone.miprj" } );
-			using( QuickPickMimicMovieDialog dialog = new QuickPickMimicMovieDialog() )
+			string[] rows = null;
+			bool okEnabled = true;
+			using( QuickPickMimicMovieDialog dialog = Run( d =>
 			{
-				string[] rows = null;
-				bool okEnabled = true;
-				Sandbox.WhenShown<QuickPickMimicMovieDialog>( d =>
-				{
-					rows = Column( Sandbox.Find<DataGridView>( d, "mTable" ), 0 );
-					okEnabled = Sandbox.Find<Button>( d, "mOK" ).Enabled;
-					d.Close();
-				} );
-				dialog.Run( null );
+				rows = Column( Sandbox.Find<DataGridView>( d, "mTable" ), 0 );
+				okEnabled = Sandbox.Find<Button>( d, "mOK" ).Enabled;
+				d.Close();
+			} ) )
+			{
 				Assert.Equal( new[] { "(Found no recent files)" }, rows );
 				Assert.False( okEnabled );
 				Assert.Null( dialog.GetSelectedUrl() );
@@ -79,16 +84,8 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 		{
 			string movie = mBox.File( "Intro.mimov" );
 			mBox.SetValue( Movies, "", new[] { movie } );
-			Func<Action<QuickPickMimicMovieDialog>, QuickPickMimicMovieDialog> run = action =>
-			{
-				QuickPickMimicMovieDialog dialog = new QuickPickMimicMovieDialog();
-				Sandbox.WhenShown( action );
-				dialog.Run( null );
-				return dialog;
-			};
-
 			bool projectsFirst = false, moviesNext = false;
-			using( QuickPickMimicMovieDialog dialog = run( d =>
+			using( QuickPickMimicMovieDialog dialog = Run( d =>
 			{
 				projectsFirst = Sandbox.Find<RadioButton>( d, "mSelectProject" ).Checked;
 				Sandbox.Find<RadioButton>( d, "mSelectMovie" ).PerformClick();
@@ -99,7 +96,7 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 				Assert.Equal( DialogResult.OK, dialog.DialogResult );
 				Assert.Equal( movie, dialog.GetSelectedUrl().ToString() );
 			}
-			run( d =>
+			Run( d =>
 			{
 				moviesNext = Sandbox.Find<RadioButton>( d, "mSelectMovie" ).Checked;
 				d.Close();
