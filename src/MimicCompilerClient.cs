@@ -143,12 +143,12 @@ namespace TELTATRO.MimicFlareIntegrationKit
 				// The start file keeps its path relative to the system root, so links into the
 				// copied folder resolve the same way.
 				IUrl start = movieSysFolder.AddFile( movieSystem.StartFile.ToRelative( movieSystem.RootUrl ).ToString() );
-				if( start.DoesFileExist() )
-					return start;
-
-				// Copy everything
-				ExecContext.LogStandard( StringResources.Get( 31, "Copying movie system {0} to {1}..." ), movieLink.ToFileSystemPath(), movieSysFolder.ToFileSystemPath() );
-				CopyOutput( movieLink.ToFolder(), movieSysFolder );
+				if( ! start.DoesFileExist() )
+				{
+					// Copy everything
+					ExecContext.LogStandard( StringResources.Get( 31, "Copying movie system {0} to {1}..." ), movieLink.ToFileSystemPath(), movieSysFolder.ToFileSystemPath() );
+					CopyOutput( movieLink.ToFolder(), movieSysFolder );
+				}
 
 				// For WebHelp and HtmlHelp, a sibling .htm page is preferred when the copy
 				// produced one.
@@ -365,6 +365,8 @@ namespace TELTATRO.MimicFlareIntegrationKit
 						Thread.Sleep( 500 );
 					}
 
+					// Waits until the output handlers have seen the last lines
+					proc.WaitForExit();
 					proc.Close();
 				}
 			};
@@ -637,9 +639,8 @@ namespace TELTATRO.MimicFlareIntegrationKit
 					// We can only grab the first movie file from the project, nothing else
 					Url moviePath = new Url( url.ToFolder(), path );
 
-					// This checks that the project exists, not the movie, so the returned movie
-					// path may point to a missing file.
-					if( url.DoesFileExist() )
+					// A movie that has been deleted or moved gives no result
+					if( moviePath.DoesFileExist() )
 						return moviePath;
 					else
 						return null;

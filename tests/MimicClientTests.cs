@@ -74,6 +74,7 @@ namespace TELTATRO.MimicFlareIntegrationKit.Tests
 		public void GetProjectFirstMovieTakesTheFirstSectionElseTheFirstMovieFolder()
 		{
 			string project = mBox.File( "a/A.miprj", "<Project><Sections><Section Link=\"M/One.mimov\"/><Section Link=\"M/Two.mimov\"/></Sections></Project>" );
+			mBox.File( "a/M/One.mimov" );
 			Assert.Equal( mBox.Folder + "/a/M/One.mimov", MimicClient.GetProjectFirstMovie( new Url( project ) ).ToString() );
 
 			string loose = mBox.File( "b/B.miprj", "<Project/>" );
