@@ -84,12 +84,12 @@ namespace TELTATRO.MimicFlareIntegrationKit
 			nameColumn.ReadOnly = true;
 			nameColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
 			mTable.Columns.Add(nameColumn);
-			DataGridViewTextBoxColumn typeColumn = new DataGridViewTextBoxColumn();
-			typeColumn.Name = "Path";
-			typeColumn.HeaderText = S.Get(2, "Path");
-			typeColumn.ReadOnly = true;
-			typeColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
-			mTable.Columns.Add(typeColumn);
+			DataGridViewTextBoxColumn pathColumn = new DataGridViewTextBoxColumn();
+			pathColumn.Name = "Path";
+			pathColumn.HeaderText = S.Get(2, "Path");
+			pathColumn.ReadOnly = true;
+			pathColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
+			mTable.Columns.Add(pathColumn);
 			// This empty Fill column takes up the leftover width, so the two auto-sized columns
 			// keep their content width.
 			DataGridViewTextBoxColumn fillerColumn = new DataGridViewTextBoxColumn();
