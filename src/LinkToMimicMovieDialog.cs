@@ -211,10 +211,10 @@ namespace TELTATRO.MimicFlareIntegrationKit
 		{
 			Url url = new Url (mSource.Text);
 			if (url.IsEmpty) {
-				return (IUrl) null;
+				return null;
 			} else {
 				url.PlainFragment = GetControlString (mType);
-				return (IUrl) url;
+				return url;
 			}
 		}
 		
@@ -380,7 +380,7 @@ namespace TELTATRO.MimicFlareIntegrationKit
 			if (url != null && url.DoesFileExist ()) {
 				mMoviePreview.Load (url);
 			} else {
-				mMoviePreview.Load ((IUrl) null);
+				mMoviePreview.Load (null);
 			}
 		}
 		
